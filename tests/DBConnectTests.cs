@@ -44,6 +44,7 @@ public class DBConnectTests
         DBConnect db = Connect("Statement");
         Assert.Equal(2, db.DoUpdate("UPDATE Statement SET Price = Price + 1"));
         Assert.Equal(-1, db.DoUpdate("DELETE FROM Missing"));
+        Assert.Equal(1, db.DoUpdate("DELETE FROM Statement WHERE Id = 1"));
     }
 
     [Fact]
@@ -59,6 +60,13 @@ public class DBConnectTests
         select.Parameters.AddWithValue("@Min", 3.5);
         DataRow row = Assert.Single(db.GetDataSetUsingCmdObj(select).Tables[0].Rows.Cast<DataRow>());
         Assert.Equal(("Jam", 4.25), (row["Name"], row["Price"]));
+    }
+
+    [Fact]
+    public void ExecuteScalarFunctionReturnsTheCount()
+    {
+        DBConnect db = Connect("Scalar");
+        Assert.Equal(2, db.ExecuteScalarFunction(new SqlCommand("SELECT COUNT(*) FROM Scalar")));
     }
 
     [Fact]

@@ -89,7 +89,7 @@ using System.Data;
             }
             catch (Exception e)
             {
-
+                myConnectionSql.Close();
                 return -1;
             }
 
@@ -116,7 +116,7 @@ using System.Data;
             }
             catch (Exception e)
             {
-
+                myConnectionSql.Close();
                 return -1;
             }
 
@@ -166,7 +166,9 @@ using System.Data;
             theCommand.Connection = myConnectionSql;
             Object theResult;
 
+            theCommand.Connection.Open();
             theResult = theCommand.ExecuteScalar();
+            theCommand.Connection.Close();
             return theResult;
 
         } //end of ExecuteScalarFunction
