@@ -73,7 +73,9 @@ public class DBConnectTests
     public void GetRowsAndGetFieldReadTheLastResult()
     {
         DBConnect db = Connect("Result");
+        DataSet first = db.GetDataSet("SELECT * FROM Result ORDER BY Id DESC");
         db.GetDataSet("SELECT * FROM Result ORDER BY Id");
+        Assert.Equal(2, db.GetRow(first, 0)["Id"]);
         Assert.Equal(2, db.GetField("Id", 1));
         Assert.Equal("Tea", ((DataRow)db.GetRows("Price < 3").GetValue(0))["Name"]);
     }

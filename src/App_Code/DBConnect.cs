@@ -138,7 +138,7 @@ using System.Data;
         //get one row as a DataRow, takes a row number
         public DataRow GetRow(DataSet theDataSet, Int32 theRow)
         {
-            return ds.Tables[0].Rows[theRow];
+            return theDataSet.Tables[0].Rows[theRow];
         } //end of GetRow
 
         //get an array of rows matching a condition
