@@ -12,4 +12,4 @@ cmd.Parameters.AddWithValue("@Name", "Cake");
 cmd.Parameters.AddWithValue("@Price", 3.75m);
 db.DoUpdateUsingCmdObj(cmd);
 foreach (DataRow row in db.GetDataSet("SELECT * FROM Products").Tables[0].Rows)
-    Console.WriteLine($"{row["Id"]} {row["Name"]} {row["Price"]}");
+    Console.WriteLine(string.Join(" ", row.ItemArray));

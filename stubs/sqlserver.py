@@ -1,6 +1,6 @@
 # Stand-in for Microsoft SQL Server: speaks the TDS 7.4 that System.Data.SqlClient sends on 127.0.0.1:1433
 # and runs the SQL on one in-memory SQLite database shared by all connections.
-import socket, socketserver, sqlite3, struct, threading
+import re, socket, socketserver, sqlite3, struct, threading
 
 db = sqlite3.connect(':memory:', check_same_thread=False, isolation_level=None)
 lock = threading.Lock()
@@ -13,7 +13,7 @@ def token(t, body): return bytes([t]) + struct.pack('<H', len(body)) + body
 def done(status=0, count=0): return b'\xfd' + struct.pack('<HHQ', status, 0, count)
 
 def error(message):
-    body = struct.pack('<iBB', 50000, 1, 16) + us_varchar(message) + b_varchar('sqlserver.py') + b_varchar('')
+    body = struct.pack('<iBB', 50000, 1, 16) + us_varchar(message) + b_varchar('') + b_varchar('')
     return token(0xAA, body + struct.pack('<i', 1)) + done(2)
 
 def read_value(d, p):
@@ -21,11 +21,11 @@ def read_value(d, p):
     if t == 0xE7:
         n, = struct.unpack_from('<H', d, p + 8)
         return (None if n == 0xFFFF else d[p + 10:p + 10 + n].decode('utf-16le')), p + 10 + (n & 0x7FFF)
-    p += 4 if t in (0x6A, 0x6C) else 2
+    p += 4 if t == 0x6C else 2
     n, v = d[p], d[p + 1:p + 1 + d[p]]
     if not n: return None, p + 1
     if t == 0x6D: return struct.unpack('<d' if n == 8 else '<f', v)[0], p + 1 + n
-    if t in (0x6A, 0x6C): return (1 if v[0] else -1) * int.from_bytes(v[1:], 'little') / 10 ** d[p - 1], p + 1 + n
+    if t == 0x6C: return (1 if v[0] else -1) * int.from_bytes(v[1:], 'little') / 10 ** d[p - 1], p + 1 + n
     return int.from_bytes(v, 'little', signed=t == 0x26), p + 1 + n
 
 def nvarchar(v):
@@ -42,10 +42,14 @@ def column(values):
     return NVARCHAR, nvarchar
 
 def run(sql, params={}):
+    browse = 'NO_BROWSETABLE ON' in sql
+    sql = re.sub(r'SET \w+ O(N|FF);?', '', sql) if browse else sql
     with lock:
         try:
             cur = db.execute(sql, params)
             rows = cur.fetchall()
+            table = browse and re.search(r'FROM\W+(\w+)', sql, re.I)[1]
+            keys = browse and {c[1]: c[5] for c in db.execute('PRAGMA table_info(%s)' % table)}
         except Exception as e:
             return error(str(e))
     if cur.description is None:
@@ -55,6 +59,9 @@ def run(sql, params={}):
     meta = struct.pack('<H', len(names)) + b''.join(
         b'\0\0\0\0\x01\0' + t + b_varchar(n) for n, (t, _) in zip(names, types))
     out = b'\x81' + meta
+    if browse:
+        out += token(0xA4, b'\x01' + us_varchar(table)) + token(0xA5, b''.join(
+            bytes([i + 1, n in keys, 4 if n not in keys else 8 if keys[n] else 0]) for i, n in enumerate(names)))
     for r in rows:
         out += b'\xd1' + b''.join((b'\xff\xff' if t == NVARCHAR else b'\0') if v is None else f(v)
                                   for v, (t, f) in zip(r, types))

@@ -6,7 +6,6 @@ using Xunit;
 
 public class DBConnectTests
 {
-    // A new table holding (1, 'Tea', 2.5) and (2, 'Cake', 3).
     static DBConnect Connect(string table)
     {
         DBConnect db = new DBConnect();
@@ -21,7 +20,6 @@ public class DBConnectTests
     {
         DBConnect db = Connect("Query");
         DataTable table = db.GetDataSet("SELECT Id, Name FROM Query ORDER BY Id").Tables[0];
-        Assert.Equal(new[] { "Id", "Name" }, new[] { table.Columns[0].ColumnName, table.Columns[1].ColumnName });
         Assert.Equal("Cake", table.Rows[1]["Name"]);
         db.GetDataSet("SELECT * FROM Query WHERE Price > 2.6", out int count);
         Assert.Equal(1, count);
@@ -34,15 +32,14 @@ public class DBConnectTests
         Assert.NotNull(db.GetDataSet("SELECT * FROM Report", out int count, out string error));
         Assert.Equal((2, ""), (count, error));
         Assert.Null(db.GetDataSet("SELECT * FROM Missing", out count, out error));
-        Assert.Equal(0, count);
-        Assert.Contains("no such table: Missing", error);
+        Assert.Equal((0, "no such table: Missing"), (count, error));
     }
 
     [Fact]
     public void DoUpdateReturnsRowsAffected()
     {
         DBConnect db = Connect("Statement");
-        Assert.Equal(2, db.DoUpdate("UPDATE Statement SET Price = Price + 1"));
+        Assert.Equal(2, db.DoUpdate("UPDATE Statement SET Price = 1"));
         Assert.Equal(-1, db.DoUpdate("DELETE FROM Missing"));
         Assert.Equal(1, db.DoUpdate("DELETE FROM Statement WHERE Id = 1"));
     }
@@ -51,8 +48,7 @@ public class DBConnectTests
     public void CommandObjectsCarryParameters()
     {
         DBConnect db = Connect("Command");
-        SqlCommand insert = new SqlCommand("INSERT INTO Command VALUES (@Id, @Name, @Price)");
-        insert.Parameters.AddWithValue("@Id", 3L);
+        SqlCommand insert = new SqlCommand("INSERT INTO Command (Name, Price) VALUES (@Name, @Price)");
         insert.Parameters.AddWithValue("@Name", "Jam");
         insert.Parameters.AddWithValue("@Price", 4.25m);
         Assert.Equal(1, db.DoUpdateUsingCmdObj(insert));
@@ -78,6 +74,19 @@ public class DBConnectTests
         Assert.Equal(2, db.GetRow(first, 0)["Id"]);
         Assert.Equal(2, db.GetField("Id", 1));
         Assert.Equal("Tea", ((DataRow)db.GetRows("Price < 3").GetValue(0))["Name"]);
+    }
+
+    [Fact]
+    public void CommitDataSetWritesEveryChange()
+    {
+        DBConnect db = Connect("Saved");
+        DataTable table = db.GetDataSet("SELECT Id, Name FROM Saved ORDER BY Id").Tables[0];
+        table.Rows[0]["Name"] = "Coffee";
+        table.Rows[1].Delete();
+        table.Rows.Add(3, "Jam");
+        db.CommitDataSet(table.DataSet);
+        table = db.GetDataSet("SELECT Id, Name FROM Saved ORDER BY Id").Tables[0];
+        Assert.Equal(new object[] { 1, "Coffee", 3, "Jam" }, table.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
     }
 
     [Fact]

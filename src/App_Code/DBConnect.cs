@@ -12,6 +12,7 @@ using System.Data;
         SqlCommand objCmd;
         SqlDataReader objDataReader;
         DataSet ds;
+        SqlDataAdapter myAdapter;
         String SqlConnectString = "server=db-server.example;Database=sample_db;User id=db_user;Password=<password>";
 		
 		
@@ -25,7 +26,7 @@ using System.Data;
         //gets records - including headings
         public DataSet GetDataSet(String SqlSelect)
         {
-            SqlDataAdapter myAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
+            myAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
             DataSet myDataSet = new DataSet();
             myAdapter.Fill(myDataSet);
             ds = myDataSet;
@@ -36,7 +37,7 @@ using System.Data;
         //Gets record count now.
         public DataSet GetDataSet(String SqlSelect, out int theRecordCount)
         {
-            SqlDataAdapter myAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
+            myAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
             DataSet myDataSet = new DataSet();
             myAdapter.Fill(myDataSet);
             ds = myDataSet;
@@ -50,7 +51,7 @@ using System.Data;
         {
             try
             {
-                SqlDataAdapter myAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
+                myAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
                 DataSet myDataSet = new DataSet();
                 myAdapter.Fill(myDataSet);
                 ds = myDataSet;
@@ -127,7 +128,7 @@ using System.Data;
         {
 
             theCommand.Connection = myConnectionSql;
-            SqlDataAdapter myAdapter = new SqlDataAdapter(theCommand);
+            myAdapter = new SqlDataAdapter(theCommand);
             DataSet myDataSet = new DataSet();
             myAdapter.Fill(myDataSet);
             ds = myDataSet;
@@ -156,7 +157,7 @@ using System.Data;
         //commits dataset to database.
         public void CommitDataSet(DataSet theDataSet)
         {
-            SqlDataAdapter myAdapter = new SqlDataAdapter();
+            SqlCommandBuilder myBuilder = new SqlCommandBuilder(myAdapter);
             myAdapter.Update(theDataSet);
         } //end of commitDataSet
 
