@@ -20,7 +20,8 @@ def read_value(d, p):
     t = d[p]
     if t == 0xE7:
         n, = struct.unpack_from('<H', d, p + 8)
-        return (None if n == 0xFFFF else d[p + 10:p + 10 + n].decode('utf-16le')), p + 10 + (n & 0x7FFF)
+        if n == 0xFFFF: return None, p + 10
+        return d[p + 10:p + 10 + n].decode('utf-16le'), p + 10 + n
     p += 4 if t == 0x6C else 2
     n, v = d[p], d[p + 1:p + 1 + d[p]]
     if not n: return None, p + 1
