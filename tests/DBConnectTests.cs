@@ -62,6 +62,7 @@ public class DBConnectTests
     public void ExecuteScalarFunctionReturnsTheCount()
     {
         DBConnect db = Connect("Scalar");
+        Assert.Throws<SqlException>(() => db.ExecuteScalarFunction(new SqlCommand("SELECT * FROM Missing")));
         Assert.Equal(2, db.ExecuteScalarFunction(new SqlCommand("SELECT COUNT(*) FROM Scalar")));
     }
 

@@ -168,8 +168,14 @@ using System.Data;
             Object theResult;
 
             theCommand.Connection.Open();
-            theResult = theCommand.ExecuteScalar();
-            theCommand.Connection.Close();
+            try
+            {
+                theResult = theCommand.ExecuteScalar();
+            }
+            finally
+            {
+                theCommand.Connection.Close();
+            }
             return theResult;
 
         } //end of ExecuteScalarFunction
